@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.ServiceProcess;
+using WormholeIndexService.Core;
 using WormholeIndexService.Helpers;
 using WormholeIndexService.Util;
 
@@ -52,6 +53,7 @@ namespace WormholeIndexService
 
         protected override void OnStop()
         {
+            HelperDirectoryWatch.Instance.dispose();
         }
         public static int iLogIndex = 100;
         public static bool isLogEnable = true;
@@ -66,6 +68,15 @@ namespace WormholeIndexService
                 return;
             }
             iLogIndex++;
+            // A failed write is swallowed, so logging never breaks the timer thread.
+            try
+            {
+                File.AppendAllText(Path.Combine(appRoot, "WormholeIndexEngine.log"),
+                    iLogIndex + " " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + info + " " + detail + Environment.NewLine);
+            }
+            catch (Exception ex)
+            {
+            }
         }
 
     }

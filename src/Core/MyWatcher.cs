@@ -80,10 +80,8 @@ namespace WormholeIndexService.Core
         /// <param name="nameOld">改变前文件名(如果有的话)</param>
         private void autoRefresh(string changeType, string name, string nameOld = "")
         {
-            // The drive key is the first character of the watched path, upper-cased, e.g.
-            // "d:\data" gives "D", matching keys read by GetDiskUpdateTime.
-            string drive = watcher.Path[0].ToString().ToUpper();
-            HelperDirectoryWatch.Instance.SetDiskUpdateTime(drive, Util.UtilString.getNowTimeStamp());
+            // The drive key is the id this watcher was set under, the key GetDiskUpdateTime reads.
+            HelperDirectoryWatch.Instance.SetDiskUpdateTime(uuid, Util.UtilString.getNowTimeStamp());
         }
     }
 }
