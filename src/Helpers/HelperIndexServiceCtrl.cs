@@ -57,7 +57,7 @@ namespace WormholeIndexService.Helpers
         public static void InstallService()
         {
             ServiceInstaller installer = GetInstaller();
-            string startType = installer.StartType == ServiceStartMode.Automatic ? "auto" : installer.StartType == ServiceStartMode.Disabled ? "disabled" : "demand";
+            string startType = installer.StartType == ServiceStartMode.Automatic ? "auto" : "demand";
             string output;
             RunSc("create " + installer.ServiceName + " binPath= \"" + Assembly.GetExecutingAssembly().Location + "\" start= " + startType +
                   " DisplayName= \"" + installer.DisplayName + "\"", out output);

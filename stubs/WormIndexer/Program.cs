@@ -19,9 +19,10 @@ namespace WormIndexer
             // exe, as the service finds it; else the working folder.
             string root = "";
             string infoFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WormholeIndexEngine.info");
-            if (File.Exists(infoFile) && File.Exists(File.ReadAllText(infoFile).Trim()))
+            string settingsFile = File.Exists(infoFile) ? File.ReadAllText(infoFile).Trim() : "";
+            if (File.Exists(settingsFile))
             {
-                root = Path.GetDirectoryName(File.ReadAllText(infoFile).Trim());
+                root = Path.GetDirectoryName(settingsFile);
             }
             string folder = Environment.GetEnvironmentVariable("WORM_DRIVE_" + drive) ?? drive + ":\\";
             string tagDoing = Path.Combine(root, "data\\wormhole_index.doing");
