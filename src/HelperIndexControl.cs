@@ -281,6 +281,7 @@ namespace WormholeIndexService
             }
             catch (Exception ex)
             {
+                ServiceWH.LogFile("RunIndexCmd_err", ex.ToString());
             }
             finally
             {

@@ -227,11 +227,14 @@ namespace WormholeIndexService
 
         public void wormAppRun(string app, string path)
         {
-            Process p = new Process();
-            p.StartInfo.FileName = app;
-            // The path becomes the whole argument string exactly as given.
-            p.StartInfo.Arguments = path;
-            p.Start();
+            using (Process p = new Process())
+            {
+                p.StartInfo.FileName = app;
+                // The path is quoted, so one containing spaces reaches the app as one argument.
+                // Trailing backslashes are doubled so a root such as "C:\" does not escape the quote.
+                p.StartInfo.Arguments = "\"" + path + new String('\\', path.Length - path.TrimEnd('\\').Length) + "\"";
+                p.Start();
+            }
         }
 
         #endregion

@@ -55,6 +55,8 @@ namespace WormholeIndexService
                 }
                 catch (Exception ex)
                 {
+                    ServiceWH.LogFile("ServiceUnInstall_err", ex.ToString());
+                    Environment.ExitCode = 1;
                 }
             }
             else if (args.Length == 1 && args[0] == "ServiceStart")
@@ -70,6 +72,8 @@ namespace WormholeIndexService
                 }
                 catch (Exception ex)
                 {
+                    ServiceWH.LogFile("ServiceStart_err", ex.ToString());
+                    Environment.ExitCode = 1;
                 }
             }
             else if (args.Length == 1 && args[0] == "ServiceStop")
@@ -85,6 +89,8 @@ namespace WormholeIndexService
                 }
                 catch (Exception ex)
                 {
+                    ServiceWH.LogFile("ServiceStop_err", ex.ToString());
+                    Environment.ExitCode = 1;
                 }
             }
             else

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -37,6 +38,23 @@ namespace WormholeIndexService.Tests
             File.WriteAllText(file, "shown");
             Assert.True(HelperShell.ShowFileProperties(file));
             Assert.False(HelperShell.ShowFileProperties(file + ".missing"));
+        }
+
+        [Fact]
+        public void AppRunPassesAFolderWithSpacesAsOneArgument()
+        {
+            string folder = TestFiles.NewFolder("my folder");
+            string app = Path.Combine(TestFiles.NewFolder(), "WormContext.exe");
+            string received = app + ".txt";
+            File.WriteAllText(app, "#!/bin/sh\nprintf '%s|%s\\n' \"$#\" \"$1\" >> '" + received + "'\n");
+            Process.Start("chmod", "+x \"" + app + "\"").WaitForExit();
+
+            HelperShell.Instance.wormAppRun(app, folder);
+            Assert.True(TestFiles.WaitFor(() => File.Exists(received), 10));
+            Assert.Equal(new[] { "1|" + folder }, File.ReadAllLines(received));
+            HelperShell.Instance.wormAppRun(app, folder + "\\");
+            Assert.True(TestFiles.WaitFor(() => File.ReadAllLines(received).Length == 2, 10));
+            Assert.Equal("1|" + folder + "\\", File.ReadAllLines(received)[1]);
         }
     }
 }

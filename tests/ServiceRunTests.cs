@@ -1,7 +1,9 @@
 using System;
 using System.Data.SQLite;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 using WormholeIndexService.Core;
 using WormholeIndexService.Util;
@@ -102,6 +104,24 @@ namespace WormholeIndexService.Tests
             File.WriteAllText(Path.Combine(folder, "later.txt"), "later");
             Thread.Sleep(2000);
             Assert.Equal(0, HelperDirectoryWatch.Instance.GetDiskUpdateTime("W"));
+        }
+
+        [Fact]
+        public void ConcurrentWatcherEventsKeepEveryDriveTime()
+        {
+            string run = Guid.NewGuid().ToString("N");
+            Parallel.For(0, 8, watcher =>
+            {
+                for (int i = 1; i <= 2000; i++)
+                {
+                    HelperDirectoryWatch.Instance.SetDiskUpdateTime(run + watcher + "_" + i, i);
+                    HelperDirectoryWatch.Instance.GetDiskUpdateTime(run + "C");
+                }
+            });
+            for (int watcher = 0; watcher < 8; watcher++)
+            {
+                Assert.Equal(2000, Enumerable.Range(1, 2000).Count(i => HelperDirectoryWatch.Instance.GetDiskUpdateTime(run + watcher + "_" + i) == i));
+            }
         }
     }
 }

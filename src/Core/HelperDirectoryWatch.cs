@@ -10,8 +10,8 @@ namespace WormholeIndexService.Core
     public sealed class HelperDirectoryWatch
     {
         /// <summary>
-        /// The single shared instance; its dictionaries are not locked, yet watcher callbacks write
-        /// DiskChangedTime from thread-pool threads.
+        /// The single shared instance. Watcher callbacks write DiskChangedTime from thread-pool
+        /// threads, so every access to it holds its lock.
         /// </summary>
         private static readonly HelperDirectoryWatch instance = new HelperDirectoryWatch();
         private Dictionary<string, MyWatcher> myWatcherList = new Dictionary<string, MyWatcher>();
@@ -77,12 +77,15 @@ namespace WormholeIndexService.Core
         public void SetDiskUpdateTime(string drive, long iTime)
         {
             // Later writes overwrite earlier ones; no check keeps the newest timestamp.
-            if (DiskChangedTime.ContainsKey(drive))
+            lock (DiskChangedTime)
             {
-                DiskChangedTime[drive] = iTime;
-                return;
+                if (DiskChangedTime.ContainsKey(drive))
+                {
+                    DiskChangedTime[drive] = iTime;
+                    return;
+                }
+                DiskChangedTime.Add(drive, iTime);
             }
-            DiskChangedTime.Add(drive, iTime);
         }
 
         /// <summary>
@@ -92,13 +95,16 @@ namespace WormholeIndexService.Core
         /// <returns>更改时间，没有返回当前时间并设置</returns>
         public long GetDiskUpdateTime(string drive)
         {
-            if (DiskChangedTime.ContainsKey(drive))
-                return DiskChangedTime[drive];
-            // An unknown drive is treated as changed now, and that time is stored so later calls
-            // return the same value.
-            long timeNow = UtilString.getNowTimeStamp();
-            SetDiskUpdateTime(drive, timeNow);
-            return timeNow;
+            lock (DiskChangedTime)
+            {
+                if (DiskChangedTime.ContainsKey(drive))
+                    return DiskChangedTime[drive];
+                // An unknown drive is treated as changed now, and that time is stored so later calls
+                // return the same value.
+                long timeNow = UtilString.getNowTimeStamp();
+                SetDiskUpdateTime(drive, timeNow);
+                return timeNow;
+            }
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
@@ -33,10 +34,16 @@ namespace WormholeIndexService.Helpers
             }
         }
 
+        /// <summary>
+        /// Throws when sc fails, so a failed start, stop or removal reaches the command's caller.
+        /// </summary>
         static int RunSc(string verb)
         {
             string output;
-            return RunSc(verb + " " + GetInstaller().ServiceName, out output);
+            int exitCode = RunSc(verb + " " + GetInstaller().ServiceName, out output);
+            if (exitCode != 0)
+                throw new InvalidOperationException("sc " + verb + " exited " + exitCode + ": " + output);
+            return exitCode;
         }
 
         /// <summary>
