@@ -37,13 +37,12 @@ namespace WormholeIndexService.Helpers
         /// <summary>
         /// Throws when sc fails, so a failed start, stop or removal reaches the command's caller.
         /// </summary>
-        static int RunSc(string verb)
+        static void RunSc(string verb)
         {
             string output;
             int exitCode = RunSc(verb + " " + GetInstaller().ServiceName, out output);
             if (exitCode != 0)
                 throw new InvalidOperationException("sc " + verb + " exited " + exitCode + ": " + output);
-            return exitCode;
         }
 
         /// <summary>
