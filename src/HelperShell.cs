@@ -7,7 +7,6 @@
 /// </summary>
 
 using System;
-using System.Linq;
 using System.IO;
 using System.Data;
 using System.Diagnostics;
@@ -210,17 +209,17 @@ namespace WormholeIndexService
 
                 if (opCode.Equals("copy"))
                 {
-                    ShellFileOperation.Copy(pathsFrom.AsEnumerable<string>(), pathsTo.AsEnumerable<string>());
+                    ShellFileOperation.Copy(pathsFrom, pathsTo);
                 }
                 if (opCode.Equals("move"))
                 {
-                    ShellFileOperation.Move(pathsFrom.AsEnumerable<string>(), pathsTo.AsEnumerable<string>());
+                    ShellFileOperation.Move(pathsFrom, pathsTo);
                 }
             }
 
             if (opCode.Equals("delete"))
             {
-                ShellFileOperation.Delete(pathsFrom.AsEnumerable<string>());
+                ShellFileOperation.Delete(pathsFrom);
             }
 
         }
