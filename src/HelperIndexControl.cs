@@ -27,7 +27,7 @@ namespace WormholeIndexService
         }
         string appRoot = "";
         string filePath_db = "";
-        string filePath_buiding = "";
+        string filePath_building = "";
         string tagFile_doing = "";
         string tagFile_done = "";
         int iMinuteInterval = 3;//每n分钟扫描一次
@@ -80,7 +80,7 @@ namespace WormholeIndexService
             ServiceWH.LogFile("InitIndex", _appRoot);
             appRoot = _appRoot;
             filePath_db = Path.Combine(appRoot, "data\\wormhole.db");
-            filePath_buiding = Path.Combine(appRoot, "data\\wormhole_index.db");
+            filePath_building = Path.Combine(appRoot, "data\\wormhole_index.db");
             tagFile_doing = Path.Combine(appRoot, "data\\wormhole_index.doing");
             tagFile_done = Path.Combine(appRoot, "data\\wormhole_index.done");
 
@@ -162,7 +162,7 @@ namespace WormholeIndexService
                     else
                     {
                         ServiceWH.LogFile("indexFile_replace" + drive, indexFile);
-                        Microsoft.VisualBasic.FileSystem.Rename(filePath_buiding, indexFile);
+                        Microsoft.VisualBasic.FileSystem.Rename(filePath_building, indexFile);
                     }
                 }
                 else
@@ -179,7 +179,7 @@ namespace WormholeIndexService
 
         void indexFile_clear()
         {
-            HelperShell.Instance.deleteIfExist(filePath_buiding);
+            HelperShell.Instance.deleteIfExist(filePath_building);
             HelperShell.Instance.deleteIfExist(tagFile_doing);
             HelperShell.Instance.deleteIfExist(tagFile_done);
         }
@@ -295,7 +295,7 @@ namespace WormholeIndexService
         bool initTag()
         {
             indexFile_clear();
-            if (File.Exists(filePath_buiding))
+            if (File.Exists(filePath_building))
             {//ommit the step
                 return false;
             }

@@ -149,22 +149,22 @@ namespace WormholeIndexService
         /// <summary>
         /// Matches ProcessName exactly and case-sensitively, without ".exe", and kills every match.
         /// </summary>
-        public void kill(string proceswName)
+        public void kill(string processName)
         {
             Process[] ps = Process.GetProcesses();
             foreach (Process p in ps)
             {
-                if (proceswName.Equals(p.ProcessName))
+                if (processName.Equals(p.ProcessName))
                     p.Kill();                    
             }
         }
 
-        public Boolean processExists(string proceswName)
+        public Boolean processExists(string processName)
         {
             Process[] ps = Process.GetProcesses();
             foreach (Process p in ps)
             {
-                if (proceswName.Equals(p.ProcessName))
+                if (processName.Equals(p.ProcessName))
                     return true;
             }
             return false;
