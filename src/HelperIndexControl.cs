@@ -311,21 +311,20 @@ namespace WormholeIndexService
         }
 
         /// <summary>
-        /// Returns 0 when the index file, the filelist table or the query is missing or fails. This
-        /// filePath_db is a local and hides the field.
+        /// Returns 0 when the index file, the filelist table or the query is missing or fails.
         /// </summary>
         int CheckTotalCount(string drive)
         {
             int iTotalCount = 0;
-            string filePath_db = Path.Combine(appRoot, "data\\wormhole" + drive + ".index");
-            if (File.Exists(filePath_db))
+            string indexFile = Path.Combine(appRoot, "data\\wormhole" + drive + ".index");
+            if (File.Exists(indexFile))
             {
                 SQLiteConnection dbConnection = null;
                 SQLiteCommand commandQuery = null;
                 SQLiteDataReader reader = null;
                 try
                 {
-                    dbConnection = new SQLiteConnection("Data Source =" + filePath_db + ";");
+                    dbConnection = new SQLiteConnection("Data Source =" + indexFile + ";");
                     dbConnection.Open();
                     commandQuery = new SQLiteCommand("select count(*) cc from filelist;", dbConnection);
                     reader = commandQuery.ExecuteReader();
