@@ -354,7 +354,7 @@ namespace WormholeIndexService
         {
             public Boolean Enabled = false;
             public bool IsFirstRun = false;
-            public int iPriority = 1;
+            public int iFrequency = 1;
             public string Drives = "";
             public string config = "";
             public int priority = 50;
@@ -377,7 +377,7 @@ namespace WormholeIndexService
                                 Enabled = configs[0] == "1";
                                 // A parse failure here or on the last line is logged and keeps the
                                 // fields already assigned, including Enabled.
-                                iPriority = Convert.ToInt16(configs[1]);
+                                iFrequency = Convert.ToInt16(configs[1]);
                                 Drives = configs[2];
                                 // Maps the code to the number handed to the indexer; any other
                                 // value, "3" included, gives 30.
@@ -417,27 +417,27 @@ namespace WormholeIndexService
             }
 
             /// <summary>
-            /// Minimum gap since the last run, by iPriority: 0 gives 60 000, 1 gives 300 000 and 2
+            /// Minimum gap since the last run, by iFrequency: 0 gives 60 000, 1 gives 300 000 and 2
             /// gives 900 000, which the inline comments read as milliseconds. Any other value never
             /// runs. A last run time of 0 passes.
             /// </summary>
             public bool CheckFrequenceEnable(Int64 iLastRunTime)
             {
-                if (iPriority == 0)
+                if (iFrequency == 0)
                 {
                     if ((Util.UtilString.getNowTimeStamp() - iLastRunTime) < 1000 * 60)
                     {
                         return false;//60s
                     }
                 }
-                else if (iPriority == 1)
+                else if (iFrequency == 1)
                 {//普通时间检查
                     if ((Util.UtilString.getNowTimeStamp() - iLastRunTime) < 1000 * 60 * 5)
                     {
                         return false;//300s
                     }
                 }
-                else if (iPriority == 2)
+                else if (iFrequency == 2)
                 {//低优先级检查
                     if ((Util.UtilString.getNowTimeStamp() - iLastRunTime) < 1000 * 60 * 15)
                     {

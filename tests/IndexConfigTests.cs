@@ -18,7 +18,7 @@ namespace WormholeIndexService.Tests
         {
             HelperIndexControl.IndexConfig ic = Read("1\n2\nCD\n0\n1");
             Assert.True(ic.Enabled);
-            Assert.Equal(2, ic.iPriority);
+            Assert.Equal(2, ic.iFrequency);
             Assert.Equal("CD", ic.Drives);
             Assert.Equal(99999999, ic.priority);
             Assert.True(ic.IsFirstRun);
