@@ -396,7 +396,7 @@ namespace WormholeIndexService
                                         priority = 30;//low
                                         break;
                                 }
-                                IsFirstRun = (Convert.ToInt32(configs[4])) == 1;
+                                IsFirstRun = Convert.ToInt32(configs[4]) == 1;
                             }
                         }
                         catch (Exception ex)
